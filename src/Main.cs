@@ -39,7 +39,7 @@ namespace PortiaCurrentLocation
         private static Canvas canvas = new Canvas();
         private static GameObject textGO = new GameObject();
         private static RectTransform rectTransform = new RectTransform();
-        private static IDictionary<string, object> languages;
+        private static IDictionary<string, object> languages = new Dictionary<string, object>();
 
         static Settings settings = new Settings();
 
@@ -73,8 +73,8 @@ namespace PortiaCurrentLocation
                 _Logger.Log("[INFO] " + optionsMgr.GameLanguage.ToString() + ".json not found! Falling back to English.");
             }
             
-            // If reading or parsing fails, the error is logged and languages stays null, so the
-            // later ContainsKey lookup on a scene change will throw.
+            // If reading or parsing fails, the error is logged and languages stays empty, so every
+            // scene counts as unknown.
             try
             {
                 StreamReader streamReader = new StreamReader(langPath);

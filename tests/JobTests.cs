@@ -140,5 +140,15 @@ namespace PortiaCurrentLocation.Tests
             Assert.Contains(": 3000ms", output);
             Assert.Contains("[x] " + TipToggle, output);
         }
+
+        [Fact]
+        public void WithoutALanguageFileEverySceneIsUnknown()
+        {
+            string game = NewGame();
+            File.Delete(ModFile(game, "lang/english.json"));
+            string output = Play(game, "french", "click " + FallbackToggle, "scene Main");
+            Assert.Contains("[PortiaCurrentLocation] [WARN] missing location info for: Main", output);
+            Assert.Contains("screen: Main\n", output);
+        }
     }
 }
