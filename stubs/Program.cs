@@ -56,7 +56,7 @@ namespace StandInGame
         {
             foreach (Text text in Text.All)
             {
-                for (UnityEngine.Transform transform = text.transform; transform != null; transform = transform.parent)
+                for (Transform transform = text.transform; transform != null; transform = transform.parent)
                 {
                     Canvas canvas = transform.GetComponent<Canvas>();
                     if (canvas != null)
