@@ -17,9 +17,9 @@ namespace PortiaCurrentLocation.Tests
             string game = Directory.CreateTempSubdirectory().FullName;
             foreach (string file in Directory.GetFiles(BuiltMod, "*", SearchOption.AllDirectories))
             {
-                string target = Path.Combine(game, "Mods", "PortiaCurrentLocation", Path.GetRelativePath(BuiltMod, file));
                 if (Path.GetFileName(file) != "Settings.xml")
                 {
+                    string target = ModFile(game, Path.GetRelativePath(BuiltMod, file));
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
                     File.Copy(file, target);
                 }
