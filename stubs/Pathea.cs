@@ -9,7 +9,7 @@ namespace Pathea
 
 namespace Pathea.OptionNs
 {
-    // Printed in lower case, as the mod names its language files after these values.
+    // Lower case, as the mod's language files are named after them.
     public enum Language { english, chinese, german, french }
 
     public class OptionsMgr

@@ -61,10 +61,7 @@ namespace UnityModManagerNet
             }
         }
 
-        /// <summary>
-        /// Loads each mod folder's assembly named in its Info.json and calls its static EntryMethod,
-        /// public or not, with the mod's entry.
-        /// </summary>
+        // Loads each mod folder's assembly named in its Info.json and calls its static EntryMethod.
         public static List<ModEntry> LoadMods(string modsPath)
         {
             List<ModEntry> modEntries = new List<ModEntry>();

@@ -66,7 +66,7 @@ namespace PortiaCurrentLocation.Tests
         public void LoadClampsAHandEditedDisplayTime()
         {
             string game = NewGame();
-            File.WriteAllText(ModFile(game, "Settings.xml"), "<Settings><DisplayTime>50</DisplayTime><OnScreenMessage>true</OnScreenMessage></Settings>");
+            File.WriteAllText(ModFile(game, "Settings.xml"), "<Settings><DisplayTime>50</DisplayTime></Settings>");
             Assert.Contains(": 1000ms", Play(game, "english", "settings"));
         }
 
