@@ -34,6 +34,7 @@ namespace PortiaCurrentLocation
         private static UnityModManager.ModEntry.ModLogger _Logger;
 
         private static Timer displayTimer;
+        private static System.Threading.SynchronizationContext mainThread;
         private static Font fnt = new Font();
         private static GameObject canvasGO = new GameObject();
         private static Canvas canvas = new Canvas();
@@ -77,7 +78,7 @@ namespace PortiaCurrentLocation
             // scene counts as unknown.
             try
             {
-                StreamReader streamReader = new StreamReader(langPath);
+                using StreamReader streamReader = new StreamReader(langPath);
                 string jsonString = streamReader.ReadToEnd();
                 languages = JsonParser.FromJson(jsonString);
                 streamReader.Close();
@@ -96,7 +97,8 @@ namespace PortiaCurrentLocation
                 Enabled = false,
             };
             // System.Timers.Timer raises Elapsed on a thread-pool thread, not on Unity's main
-            // thread, so the handler touches UI objects from outside it.
+            // thread, so the handler posts its UI work to the main thread Load runs on.
+            mainThread = System.Threading.SynchronizationContext.Current;
             displayTimer.Elapsed += DisplayTimerElapsed;
 
             fnt = (Font)Resources.GetBuiltinResource(typeof(Font), "Arial.ttf");
@@ -176,8 +178,11 @@ namespace PortiaCurrentLocation
                 // label and saved value change in 100 ms steps.
                 settings.DisplayTime = 100 * (int)(GUILayout.HorizontalSlider((float)settings.DisplayTime, 1000, 10000, GUILayout.ExpandWidth(true)) / 100);
                 settings.DisplayTime = (int)Mathf.Clamp(settings.DisplayTime, 1000, 10000);
-                // Setting Interval applies the new time to the next countdown without a restart.
-                displayTimer.Interval = settings.DisplayTime;
+                // Setting Interval restarts a running countdown, so only a new time is set.
+                if (displayTimer.Interval != settings.DisplayTime)
+                {
+                    displayTimer.Interval = settings.DisplayTime;
+                }
                 GUILayout.EndVertical();
             }
             settings.TooltipMessage = GUILayout.Toggle(settings.TooltipMessage, "在左下角显示位置作为提示消息（evnotix）", GUILayout.ExpandWidth(true));
@@ -255,6 +260,7 @@ namespace PortiaCurrentLocation
                     // was shown, so a hidden canvas is simply hidden again when it elapses.
                     if (settings.OnScreenMessage)
                     {
+                        displayTimer.Stop();
                         displayTimer.Start();
                     }
                 }
@@ -272,9 +278,12 @@ namespace PortiaCurrentLocation
         /// </summary>
         static void DisplayTimerElapsed(object source, ElapsedEventArgs e)
         {
-            currentLocationText.text = string.Empty;
-            canvas.enabled = false;
-            displayTimer.Stop();
+            mainThread.Post(state =>
+            {
+                currentLocationText.text = string.Empty;
+                canvas.enabled = false;
+                displayTimer.Stop();
+            }, null);
         }
 
 

@@ -14,6 +14,7 @@ namespace StandInGame
     {
         public static void Main(string[] args)
         {
+            SynchronizationContext.SetSynchronizationContext(new MainThread());
             Singleton<OptionsMgr>.Self.GameLanguage = Enum.Parse<Language>(args.Length > 0 ? args[0] : "english", true);
             List<UnityModManager.ModEntry> modEntries = UnityModManager.LoadMods(Path.Combine(Directory.GetCurrentDirectory(), "Mods"));
 
@@ -28,7 +29,7 @@ namespace StandInGame
                         SceneManager.LoadScene(argument);
                         break;
                     case "wait":
-                        Thread.Sleep(int.Parse(argument));
+                        MainThread.Run(int.Parse(argument));
                         break;
                     case "enable":
                     case "disable":
@@ -49,9 +50,7 @@ namespace StandInGame
             }
         }
 
-        /// <summary>
-        /// Prints each text that is not empty and sits on an enabled canvas.
-        /// </summary>
+        // Prints each text that is not empty and sits on an enabled canvas.
         static void PrintScreen()
         {
             foreach (Text text in Text.All)

@@ -2,6 +2,26 @@
 // objects with only the members the mod calls; IMGUI draws each control as a line of text.
 namespace UnityEngine
 {
+    // The main thread: posted work runs after a wait; texts refuse other threads.
+    public class MainThread : SynchronizationContext
+    {
+        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new();
+
+        public override void Post(SendOrPostCallback callback, object state)
+        {
+            posted.Enqueue(() => callback(state));
+        }
+
+        public static void Run(int milliseconds)
+        {
+            Thread.Sleep(milliseconds);
+            while (posted.TryDequeue(out Action work))
+            {
+                work();
+            }
+        }
+    }
+
     public class Object
     {
     }
@@ -155,8 +175,7 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        // One frame's input, set by the game before it draws a window: the start of the label of
-        // the control to click, and where to move the slider.
+        // One frame's input: the start of the label to click, and where to move the slider.
         public static string Click;
         public static float? Slide;
 
@@ -222,12 +241,13 @@ namespace UnityEngine.UI
 {
     public class Text : Behaviour
     {
-        // Every text made, so that the game can print the ones on screen.
+        // Every text made, for the game to print.
         public static readonly List<Text> All = new List<Text>();
 
         public Font font;
         public FontStyle fontStyle;
-        public string text;
+        string shown;
+        public string text { get => shown; set => shown = SynchronizationContext.Current is MainThread ? value : throw new InvalidOperationException(); }
         public Color color;
         public int fontSize;
         public TextAnchor alignment;
