@@ -81,7 +81,6 @@ namespace PortiaCurrentLocation
                 using StreamReader streamReader = new StreamReader(langPath);
                 string jsonString = streamReader.ReadToEnd();
                 languages = JsonParser.FromJson(jsonString);
-                streamReader.Close();
             }
             catch(Exception ex)
             {
