@@ -54,7 +54,7 @@ namespace PortiaCurrentLocation
             settings = Settings.Load<Settings>(modEntry);
             // A hand-edited settings file can hold any value, so the display time is forced into
             // the 1000–10000 ms range the slider also uses before it reaches the timer.
-            settings.DisplayTime = (int)Mathf.Clamp(settings.DisplayTime, 1000, 10000);
+            settings.DisplayTime = Mathf.Clamp(settings.DisplayTime, 1000, 10000);
             Pathea.OptionNs.OptionsMgr optionsMgr = Pathea.Singleton<Pathea.OptionNs.OptionsMgr>.Self;
             _Logger.Log("[INFO] Detected game language: " + optionsMgr.GameLanguage.ToString());
 
@@ -175,8 +175,8 @@ namespace PortiaCurrentLocation
                 GUILayout.Label("显示屏幕上消息的时间（evnotix）: " + settings.DisplayTime.ToString() + "ms", GUILayout.ExpandWidth(true));
                 // The slider value is cut down to whole hundreds, e.g. 4567.8 becomes 4500, so the
                 // label and saved value change in 100 ms steps.
-                settings.DisplayTime = 100 * (int)(GUILayout.HorizontalSlider((float)settings.DisplayTime, 1000, 10000, GUILayout.ExpandWidth(true)) / 100);
-                settings.DisplayTime = (int)Mathf.Clamp(settings.DisplayTime, 1000, 10000);
+                settings.DisplayTime = 100 * (int)(GUILayout.HorizontalSlider(settings.DisplayTime, 1000, 10000, GUILayout.ExpandWidth(true)) / 100);
+                settings.DisplayTime = Mathf.Clamp(settings.DisplayTime, 1000, 10000);
                 // Setting Interval restarts a running countdown, so only a new time is set.
                 if (displayTimer.Interval != settings.DisplayTime)
                 {

@@ -141,7 +141,7 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public static float Clamp(float value, float min, float max)
+        public static int Clamp(int value, int min, int max)
         {
             return Math.Min(Math.Max(value, min), max);
         }
@@ -218,7 +218,7 @@ namespace UnityEngine
         {
             if (Slide.HasValue)
             {
-                value = Mathf.Clamp(Slide.Value, leftValue, rightValue);
+                value = Math.Clamp(Slide.Value, leftValue, rightValue);
                 Slide = null;
             }
             Console.WriteLine("slider " + leftValue + ".." + rightValue + ": " + value);
