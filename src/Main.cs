@@ -79,8 +79,7 @@ namespace PortiaCurrentLocation
             try
             {
                 using StreamReader streamReader = new StreamReader(langPath);
-                string jsonString = streamReader.ReadToEnd();
-                languages = JsonParser.FromJson(jsonString);
+                languages = JsonParser.FromJson(streamReader.ReadToEnd());
             }
             catch(Exception ex)
             {
