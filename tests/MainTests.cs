@@ -4,7 +4,7 @@ using Xunit;
 namespace PortiaCurrentLocation.Tests
 {
     // Each test runs the stand-in game in a fresh game folder holding a copy of the built mod.
-    public class JobTests
+    public class MainTests
     {
         const string TipToggle = "在左下角";
         const string FallbackToggle = "使用内部名称";
